@@ -1,0 +1,41 @@
+using DataIO.Viper.DriverInterface.Driver;
+using ViperExceptions;
+
+namespace Algo24C
+{
+    using System.Collections.Generic;
+
+    using AlgoFoundation;
+
+    using DataIO.Viper.DriverBase.Driver;
+
+    using ViperExceptions;
+
+    public class M24COtpMemoryRegion : MemoryRegionV4
+    {
+        public M24COtpMemoryRegion(
+            string name,
+            long numSlices,
+            long sliceSizeBytes,
+            long startAddress,
+            byte blankState,
+            long minSubRangeSize,
+            bool singleImagePerRegion,
+            long memoryMapOffset,
+            IDictionary<string, string> regionFeatures)
+            : base(
+                name,
+                numSlices,
+                sliceSizeBytes,
+                startAddress,
+                blankState,
+                minSubRangeSize,
+                singleImagePerRegion,
+                memoryMapOffset,
+                regionFeatures)
+        {
+        }
+
+
+    }
+}
