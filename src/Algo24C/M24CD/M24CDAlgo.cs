@@ -170,7 +170,7 @@ namespace Algo24C.M24CD
 			Otp.Operations.Add(new M24COtpReadOperation(I2CApi, Parameters));
 			Otp.Operations.Add(new M24COtpVerifyOperation(I2CApi, Parameters));
 
-			PostRegionOperations.Add(new M24CDLockOtp(I2CApi, Parameters, 0xff));
+			PostRegionOperations.Add(new M24CDLockOtp(I2CApi, Parameters));
 		}
 		#endregion
 

@@ -8,7 +8,6 @@ using System.Collections.ObjectModel;
 using DataIO.Logger;
 using DataIO.Viper.DriverInterface.Driver;
 using DataIO.Viper.DriverBase.Driver;
-using DataIO.LumenX.Utilities;
 using Newtonsoft.Json;
 
 namespace Algo24C.M24xxxEF
