@@ -27,6 +27,7 @@ namespace Algo24C.Tests
          SocketRunResult second = Run(chip, ExecutionFlowType.Program, Image);
 
          Assert.True(first.Pass, first.Message);
+         Assert.Equal("{\"InterfaceData\":1,\"LotId\":\" I2C Device Date - Test String. \"}", first.DeviceInfo);
          Assert.Equal(Image, chip.Main.Take(100));
          Assert.All(chip.Main.Skip(100), value => Assert.Equal(0xFF, value));
          Assert.False(second.Pass);
