@@ -77,5 +77,17 @@ namespace Algo24C.Tests
          Assert.False(noRegion.Pass);
          Assert.Contains("without a region enabled", noRegion.Message);
       }
+
+      [Fact]
+      public void Programming_AfterReading_OnTheSameInstance_StillProgramsAndVerifies()
+      {
+         var algo = new M24CDAlgo { I2CApi = new SocketChip() };
+         algo.Init();
+
+         algo.ConstructOperationQueue(ExecutionFlowType.Reading, new[] { 0 });
+         var types = algo.ConstructOperationQueue(ExecutionFlowType.Programming, new[] { 0 }).Select(operation => operation.OperationType);
+
+         Assert.Equal(new[] { DriverOperationType.MemoryProgram, DriverOperationType.MemoryVerify, DriverOperationType.Other }, types);
+      }
    }
 }

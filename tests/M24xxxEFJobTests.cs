@@ -116,6 +116,22 @@ namespace Algo24C.Tests
       }
 
       [Fact]
+      public void Program_AfterBceProgram_OnTheSameInstance_WritesTheConfigDevice()
+      {
+         var chip = new SocketChip();
+         var algo = new AlgoM24xxxEF { I2CApi = chip, ConfigRegAccessEnabled = true, ConfigDevice = 0x08 };
+         algo.Init();
+         chip.Insert(algo.MemoryRegions[0].NumSlices * algo.MemoryRegions[0].SliceSizeBytes, algo.MemoryRegions[0].SliceSizeBytes);
+
+         algo.ConstructOperationQueue(ExecutionFlowType.BceProgram, new[] { 0 });
+         algo.PowerUp.Run();
+         foreach (DriverOperation operation in algo.ConstructOperationQueue(ExecutionFlowType.Program, new int[0]))
+            operation.Operation.Run();
+
+         Assert.Equal(0x08, chip.Cda);
+      }
+
+      [Fact]
       public void VerifyOnly_PassesOnTheProgrammedImages_FailsOnOthers()
       {
          var chip = new SocketChip();

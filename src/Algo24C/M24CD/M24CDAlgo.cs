@@ -225,6 +225,7 @@ namespace Algo24C.M24CD
 			Queue<DriverOperation> queue = new Queue<DriverOperation>();
 			if (type == ExecutionFlowType.Programming)
 			{
+				Parameters.JobProcess = Convert.ToInt32(JobProcessEnum);
 				if (enabledRegions != null && enabledRegions.Length > 0)
 				{
 					switch (Parameters.JobProcess)

@@ -347,6 +347,7 @@ namespace Algo24C.M24xxxEF
 
             if (type == ExecutionFlowType.Program)
             {
+                Parameters.JobProcess = jobProcess;
 
                 // Check register values before programming
 
