@@ -57,6 +57,18 @@ namespace Algo24C.Tests
       }
 
       [Fact]
+      public void ThreeChipSelectBits_FindTheChipAtAnOffsetAboveEight()
+      {
+         var chip = new SocketChip { Cda = 0x0A };
+         var algo = new AlgoM24xxxEF();
+
+         SocketRunResult result = Run(algo, chip, ExecutionFlowType.Program, BothRegions(), "NumberOfCxBits=3");
+
+         Assert.True(result.Pass, result.Message);
+         Assert.Equal(0x0A, algo.Parameters.SlaveAddressOffset);
+      }
+
+      [Fact]
       public void SoftwareWp_IsWrittenAndVerified()
       {
          var chip = new SocketChip();

@@ -45,7 +45,7 @@ namespace Algo24C
          }
          byte i = 0;
          I2CApiResponseFifo state = new I2CApiResponseFifo { Fail = true };
-         while (i <= 0x08)
+         while (i <= 0x0E)
          {
             _api.DeviceSelectAddress = (byte)(_parms.SlaveAddress + i);
             state = _api.ReadFifoData(0, 1, 0, 0, 10);
@@ -57,7 +57,7 @@ namespace Algo24C
             i += increment;
          }
 
-         if (state.Fail || (i > 0x08))
+         if (state.Fail || (i > 0x0E))
          {
             throw new ViperException(ErrorCodes.InvalidPortPinSpecified, string.Format("I2C address can not be identified"));
          }

@@ -38,7 +38,7 @@ namespace Algo24C.M24xxxEF
             else if (NumberOfCxBits == 2) i = 4;
             byte slaveoffset = 0;
             var response = new I2CApiResponseFifo { Fail = true };
-            while (slaveoffset <= 8)
+            while (slaveoffset <= 0x0E)
             {
                 I2CApi.DeviceSelectAddress = (byte)(Parameters.SlaveAddress + slaveoffset);
                 response = I2CApi.ReadFifoData(0, 1, 0, 0, 10);
