@@ -50,7 +50,7 @@ namespace Algo24C
          _api.AddressIncrementSize = (UInt32)_parms.PageSize;
          _api.WordAddressBitsInSlaveAddress = _parms.DevAddressBitsInSlaveAddress;
          _api.ResetCommandInterface();//reset until device's SO line released
-         _api.SetAddressLines((byte)(_parms.SlaveAddress & 0x07));
+         _api.SetAddressLines((byte)((_parms.SlaveAddress >> 1) & 0x07));
       }
 
       #region IOperation interace members
