@@ -43,6 +43,7 @@ namespace Algo24C
             {
                 // Reset DUT CRC mode to OFF
                 _api.SetCrcLoadValue(0, DutCrcMode.Off);
+                _api.DeviceSelectAddress = (byte)(_parms.SlaveAddress + _parms.SlaveAddressOffset);
                 throw new ViperException(ErrorCodes.ALGO_WRITE_FAILURE, string.Format("Page: {0} - {1}", slice.SliceOffset, result.ResponseString));
             }
         }
@@ -54,6 +55,7 @@ namespace Algo24C
             {
                 // Reset DUT CRC mode to OFF
                 _api.SetCrcLoadValue(0, DutCrcMode.Off);
+                _api.DeviceSelectAddress = (byte)(_parms.SlaveAddress + _parms.SlaveAddressOffset);
                 throw new ViperException(ErrorCodes.ALGO_WRITE_FAILURE, string.Format("Page: {0} - {1}", slice.SliceOffset, result.ResponseString));
             }
 

@@ -72,6 +72,7 @@ namespace Algo24C.M24CD
             if (response.Fail)
             {
                 _api.SetCrcLoadValue(0x00000000, DutCrcMode.kModeNone);
+                _api.DeviceSelectAddress = _parms.ChipId[0];
                 throw new ViperExceptions.ViperException(AlgoFoundation.ErrorCodes.kDriverErase, string.Format("Page: {0} - {1}", slice.SliceOffset, response.ResponseString));
             }
 
@@ -83,6 +84,7 @@ namespace Algo24C.M24CD
             if (response.Fail)
             {
                 _api.SetCrcLoadValue(0x00000000, DutCrcMode.kModeNone);
+                _api.DeviceSelectAddress = _parms.ChipId[0];
                 throw new ViperExceptions.ViperException(AlgoFoundation.ErrorCodes.kDriverErase, string.Format("Page: {0} - {1}", slice.SliceOffset, response.ResponseString));
             }
             _api.DeviceSelectAddress = _parms.ChipId[0];
