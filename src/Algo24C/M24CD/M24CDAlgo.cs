@@ -156,7 +156,7 @@ namespace Algo24C.M24CD
 
 			IDictionary<String, String> DictOtp = new Dictionary<String, String>();
 
-			Otp = new M24COtpMemoryRegion("User Data Area", 1, PageSize, 0, BlankState, PageSize, false, 0, DictOtp);
+			Otp = new M24COtpMemoryRegion("OTP", 1, PageSize, 0, BlankState, PageSize, false, 0, DictOtp);
 			MemoryRegions.Add(Otp);
 
 			PowerUp = new I2C24CPowerUpOperation(I2CApi, Parameters);
