@@ -12,7 +12,7 @@ namespace Algo24C
         {
             PropertyInfo propertyInfo = callingClass.GetType().GetProperties().FirstOrDefault(x => x.Name == name);
 
-            object custAttr = propertyInfo.GetCustomAttributes(true).FirstOrDefault(x => x.GetType() == typeof(ConfigurableAttribute));
+            object custAttr = propertyInfo?.GetCustomAttributes(true).FirstOrDefault(x => x.GetType() == typeof(ConfigurableAttribute));
 
             ConfigurableAttribute attr = custAttr as ConfigurableAttribute;
             if (attr == null)
