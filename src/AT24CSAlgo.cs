@@ -28,9 +28,9 @@ namespace Algo24C
          Keywords = "Read Unique Id";
 
          AlgoTypeVersion = 1;
-         Version = (uint)0;
-         AlgoFlavor = (uint)0;
-         DeviceId = (uint)0x42AA;
+         Version = 0;
+         AlgoFlavor = 0;
+         DeviceId = 0x42AA;
          MemorySize = "8-kbit";
          Manufacturer = ManufacturerList.Microchip;
          DeviceMenuName = "AT24CS08-MAHM";

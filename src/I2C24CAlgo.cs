@@ -66,9 +66,9 @@ namespace Algo24C
          Keywords = "I2C Algo";
 
          AlgoTypeVersion = 1;
-         Version = (uint)0;
-         AlgoFlavor = (uint)0;
-         DeviceId = (uint)0x3188;
+         Version = 0;
+         AlgoFlavor = 0;
+         DeviceId = 0x3188;
          MemorySize = "1-kbit";
          Manufacturer = ManufacturerList.Microchip;
          DeviceMenuName = "24AA01-I/ST";

@@ -62,7 +62,7 @@ namespace Algo24C.M24CD
 			AdapterListString = "130105";
 			NumUserPages = 128; // 32kbit = 4096 bytes = 128 pages of 32 bytes
 			PageSize = 32;
-			AddressCount = (byte)2; //EEPROM with more than 256 pages (64kbit) need to use 2 address bytes instead of one
+			AddressCount = 2; //EEPROM with more than 256 pages (64kbit) need to use 2 address bytes instead of one
 			DevAddressBitsInSlaveAddress = 0;  // field in i2c protocol to address specific device in a bus
 			PageProgDelay = 5000;
 			PageReadDelay = 0; // 1000 probably slower than needed.

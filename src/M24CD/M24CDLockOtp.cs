@@ -69,12 +69,12 @@ namespace Algo24C.M24CD
 
             _api.DeviceSelectAddress = 0xb0;
 
-            AlgoI2CPhy.I2CApiResponseFifo response = _api.WriteFifoData((uint)0xb0, new byte[] { 0xff, 0xff, 0xff }, 3, _parms.PageProgDelay, 0);
+            AlgoI2CPhy.I2CApiResponseFifo response = _api.WriteFifoData(0xb0, new byte[] { 0xff, 0xff, 0xff }, 3, _parms.PageProgDelay, 0);
 
             if (response.Fail)
                 throw new ViperExceptions.ViperException(AlgoFoundation.ErrorCodes.kDriverRunFail, "Device Already Locked! NOT ACTUALLY LOCKED");
 
-            AlgoI2CPhy.I2CApiResponseFifo readResponse = _api.ReadFifoData((uint)0xb0, 1, _parms.PageReadDelay, 0);
+            AlgoI2CPhy.I2CApiResponseFifo readResponse = _api.ReadFifoData(0xb0, 1, _parms.PageReadDelay, 0);
 
             if (readResponse.Fail)
                 throw new ViperExceptions.ViperException(AlgoFoundation.ErrorCodes.kDriverReadFail, "Device Read Error When Verifying OTP!");
@@ -82,9 +82,9 @@ namespace Algo24C.M24CD
 
             //This bit sets the OTP bit high, and disables writes to the OTP area after issuing last Write Cycle is issued.
 
-            byte[] otpLockData = new byte[] { (byte)0x00, (byte)0x00, readResponse.ResponseData[0] };
+            byte[] otpLockData = new byte[] { 0x00, 0x00, readResponse.ResponseData[0] };
 
-            AlgoI2CPhy.I2CApiResponseFifo response2 = _api.WriteFifoData((uint)0xb0, otpLockData, 3, _parms.PageProgDelay, 0);
+            AlgoI2CPhy.I2CApiResponseFifo response2 = _api.WriteFifoData(0xb0, otpLockData, 3, _parms.PageProgDelay, 0);
 
             if (!response2.Fail)
                 throw new ViperExceptions.ViperException(AlgoFoundation.ErrorCodes.kDriverVerifyFail, "Device OTP Locking Unsuccessful!");

@@ -86,7 +86,7 @@ namespace Algo24C.M24CD
 
             if (response.Fail)
             {
-                uint crc = _api.SetCrcLoadValue(0x00000000, DutCrcMode.kModeNone);
+                _api.SetCrcLoadValue(0x00000000, DutCrcMode.kModeNone);
                 throw new ViperExceptions.ViperException(AlgoFoundation.ErrorCodes.kDriverVerifyFail, string.Format("Page: {0} - {1}", slice.SliceOffset, response.ResponseString));
             }
         }
@@ -102,7 +102,7 @@ namespace Algo24C.M24CD
             _api.SetCrcLoadValue(0x00000000, DutCrcMode.kModeNone);
             if (rangeCrc.Length > 0)
             {
-                long expCrc = (long)rangeCrc[0];
+                long expCrc = rangeCrc[0];
                 expCrc &= 0xffffffff;
                 if (expCrc != crc)
                 {

@@ -103,7 +103,7 @@ namespace Algo24C.M24CD
             _api.SetCrcLoadValue(0x00000000, DutCrcMode.kModeNone);
             if (rangeCrc.Length > 0)
             {
-                long expCrc = (long)rangeCrc[0];
+                long expCrc = rangeCrc[0];
                 expCrc &= 0xffffffff;
                 if (expCrc != crc)
                 {

@@ -148,8 +148,8 @@ namespace Algo24C.M24xxxEF
             JobProcessEnum = JobProgVerifyProcess.Program;
             JobBceProcessEnum = JobBceProcess.None;
 
-            AlgoVersioning = new AlgoVersioning("i2c_V03") as IDriverVersioning;
-            AlgoPerformance = new AlgoPerformance() as IDriverPerformance;
+            AlgoVersioning = new AlgoVersioning("i2c_V03");
+            AlgoPerformance = new AlgoPerformance();
 
 
             DeviceType = RegisterBytes[0];
