@@ -154,12 +154,12 @@ namespace Algo24C
 
             switch (progPro)
             {
-               case 0:
+               case (int)JobProgVerifyProcess.Cntn_Blnk_Pgm_Rvf:
                   queue.Enqueue(new DriverOperation(DriverOperationType.BlankCheckRegion, null, enabledRegions));
                   queue.Enqueue(new DriverOperation(DriverOperationType.ProgramRegion, null, enabledRegions));
                   break;
 
-               case 1:
+               case (int)JobProgVerifyProcess.Program:
                   queue.Enqueue(new DriverOperation(DriverOperationType.ProgramRegion, null, enabledRegions));
                   break;
 
