@@ -27,8 +27,8 @@ namespace Algo24C.M24CD
 			PowerUp.Run();
 
 			//read data unsuccessful -> empty socket
-			I2CApiResponseFifo resMode = I2CApi.ReadFifoData(0, 2, 0, 0, 1000);
-			if (resMode.Fail)
+			I2CApiResponseFifo response = I2CApi.ReadFifoData(0, 2, 0, 0, 1000);
+			if (response.Fail)
 			{
 				result = true;
 				I2CFpgaDesign.Logger.Info("   DUT{0}  ****   Socket Detected as Empty", DutId);

@@ -33,9 +33,9 @@ namespace Algo24C.M24xxxEF
 
             //XXXXXXXXXXXXX Fast find - start
             PowerUp.Run();
-            byte i = 2;
-            if (NumberOfCxBits == 1) i = 8;
-            else if (NumberOfCxBits == 2) i = 4;
+            byte increment = 2;
+            if (NumberOfCxBits == 1) increment = 8;
+            else if (NumberOfCxBits == 2) increment = 4;
             byte slaveoffset = 0;
             var response = new I2CApiResponseFifo { Fail = true };
             while (slaveoffset <= 0x0E)
@@ -47,7 +47,7 @@ namespace Algo24C.M24xxxEF
                     Parameters.SlaveAddressOffset = slaveoffset;
                     break;
                 }
-                slaveoffset = (byte)(slaveoffset + i);
+                slaveoffset = (byte)(slaveoffset + increment);
 
             }
             if (response.Fail)
