@@ -484,7 +484,6 @@ namespace Algo24C.M24xxxEF
                _api.SetWriteControl(true);
             }
 
-            // Requirement set 1.3 area align to page address
             _api.DeviceSelectAddress = (byte)(_parms.SlaveAddress + _parms.SlaveAddressOffset);
         }
 
@@ -597,7 +596,6 @@ namespace Algo24C.M24xxxEF
                     ReadRegister(); // different for BCE operation
                     break;
             }
-            // Requirement set 1.3 area align to page address
             _api.DeviceSelectAddress = (byte)(_parms.SlaveAddress + _parms.SlaveAddressOffset);
         }
 
